@@ -45,19 +45,16 @@ namespace PelroLio
             try
             {
                 backupProcess.StartInfo.FileName = cmd;
-                // Credentials go into the connection URI, so characters such as @ or : in the user
-                // name or password change how pg_dump reads it.
-                backupProcess.StartInfo.ArgumentList.Add($"--dbname=postgresql://{Username}:{Password}@{Server}:{Port}/{Database}");
+                // Credentials are escaped for the connection URI, so characters such as @ or : stay in them.
+                backupProcess.StartInfo.ArgumentList.Add($"--dbname=postgresql://{Uri.EscapeDataString(Username)}:{Uri.EscapeDataString(Password)}@{Server}:{Port}/{Database}");
                 backupProcess.StartInfo.ArgumentList.Add("-v");
                 // The dump holds data only, with no schema, for the single table passed to -t.
                 backupProcess.StartInfo.ArgumentList.Add("-a");
                 backupProcess.StartInfo.ArgumentList.Add("-t");
                 backupProcess.StartInfo.ArgumentList.Add(Table);
                 backupProcess.StartInfo.ArgumentList.Add("-f");
-                // The output path is relative to the working directory, while ReadAsCSV and
-                // UploadToAzureBlob read it under Directory. Both places must agree for the reads
-                // to find the dump.
-                backupProcess.StartInfo.ArgumentList.Add(BackupFile);
+                // The dump is written under Directory, where ReadAsCSV and UploadToAzureBlob read it.
+                backupProcess.StartInfo.ArgumentList.Add(Path.Combine(Directory, BackupFile));
                 backupProcess.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
                 backupProcess.Start();
                 backupProcess.WaitForExit();// Waits here for the process to exit.
@@ -100,9 +97,8 @@ namespace PelroLio
                 else
                 {
                     // Reading from the end ignores the given skip and returns the last take lines,
-                    // e.g. total 1200, take 200 gives skip 1000. A take larger than total makes
-                    // skip negative, which Skip treats as zero.
-                    skip= total - take;
+                    // e.g. total 1200, take 200 gives skip 1000. A take larger than total gives skip 0.
+                    skip= Math.Max(0, total - take);
                 }
             }
             var data = System.IO.File.ReadLines(Path.Combine(Directory, BackupFile)).Skip(skip).Take(take);
@@ -112,15 +108,15 @@ namespace PelroLio
         private string RemoveEmptyLines(string lines)
         {
             // Drops blank lines, comment lines, SET, COPY and SELECT statements and the data
-            // terminator line, so the remaining text is the row data from the dump.
-            return Regex.Replace(lines, @"^(\s*$\n|\r)|(--[^\S\t\n\r].*$\n|\r)|(--$\n|\r)|((SET|COPY|SELECT)[^\S\t\n\r].*$\n|\r)|(\\\.$\n|\r)", string.Empty, RegexOptions.Multiline).TrimEnd();
+            // terminator line and pg_dump's \restrict and \unrestrict lines, so the remaining text is the row data from the dump.
+            return Regex.Replace(lines, @"^(\s*$\n|\r)|(--[^\S\t\n\r].*$\n|\r)|(--$\n|\r)|((SET|COPY|SELECT)[^\S\t\n\r].*$\n|\r)|(\\\.$\n|\r)|(\\(un)?restrict[^\S\t\n\r].*$\n?|\r)", string.Empty, RegexOptions.Multiline).TrimEnd();
         }
-        public async Task UploadToAzureBlob(string container = "stream", string storageaccount = "examplestorageaccount", string sastoken = "<SAS_TOKEN>", string? blob = null)
+        public async Task UploadToAzureBlob(string container = "stream", string storageaccount = "examplestorageaccount", string sastoken = "<SAS_TOKEN>", string? blob = null, string? blobservice = null)
         {
-            // Without a blob name the upload goes under tmp/ with the current Unix time in
-            // seconds, so two uploads in the same second share a name.
-            if (blob == null) blob = "tmp/unknown_" + new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds().ToString();
-            Uri storage = new Uri($"https://{storageaccount}.blob.core.windows.net/{container}?{sastoken}");
+            // Without a blob name the upload goes under tmp/ with the table and the current Unix time
+            // in seconds, so two tables uploaded in the same second keep their own names.
+            if (blob == null) blob = "tmp/unknown_" + Table + "_" + new DateTimeOffset(DateTime.UtcNow).ToUnixTimeSeconds().ToString();
+            Uri storage = new Uri($"{blobservice ?? $"https://{storageaccount}.blob.core.windows.net"}/{container}?{sastoken}");
             BlobContainerClient Client = new BlobContainerClient(storage);
             BlobClient Blob = Client.GetBlobClient(blob);
             FileStream sourceStream = File.OpenRead(Path.Combine(Directory, BackupFile));

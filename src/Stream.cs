@@ -13,8 +13,7 @@ namespace PelroLio
 			Client = client; HttpClient = httpClient;
 			}
 		/// <summary>
-		/// Every path returns true, so a caller cannot tell a failed post from a successful one.
-		/// Failures are only written to the console.
+		/// Returns false when the post fails. Failures are written to the console.
 		/// </summary>
 		public async Task<bool> Send(StreamConfiguration c)
 			{
@@ -41,14 +40,14 @@ namespace PelroLio
 			catch (HttpRequestException e)
 				{
 				Console.WriteLine("Cloud not stream data. HTTP Status Code: {0}. Message: {1}", e.StatusCode, e.Message);
-				return true;
+				return false;
 				}
 			catch
 				{
 
 				Console.WriteLine("Cloud not stream data. HTTP Status Code. Other stream exception");
 
-				return true;
+				return false;
 				}
 
 			}

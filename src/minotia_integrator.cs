@@ -78,6 +78,11 @@ namespace PelroLio
 		public PhoneActiveConnection[]? activecalls { get; internal set; }
 	}
 
+	public class PhoneActiveConnection
+		{
+		public int id { get; set; }
+		public PhoneActiveConnectionStep[]? steps { get; set; }
+		}
 	public class PhoneActiveConnectionStep
 		{
 		public int id { get; set; }
