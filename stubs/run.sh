@@ -7,7 +7,8 @@ sleep 1
 (cd ../src && dotnet run)
 kill $central
 blob=http://127.0.0.1:10000/devstoreaccount1/backups
-for name in $(curl -s "$blob?restype=container&comp=list&$(cat sastoken)" | grep -o '<Name>[^<]*' | cut -c7-); do
+sas=$(cat sastoken)
+for name in $(curl -s "$blob?restype=container&comp=list&$sas" | grep -o '<Name>[^<]*' | cut -c7-); do
 	echo "== blob $name"
-	curl -s "$blob/$name?$(cat sastoken)"
+	curl -s "$blob/$name?$sas"
 done
