@@ -41,7 +41,7 @@ namespace PelroLio
 
             BackupFile = "backup_" + Table + ".sql";
 
-            Process backupProcess = new Process();
+            using Process backupProcess = new Process();
             try
             {
                 backupProcess.StartInfo.FileName = cmd;
@@ -108,8 +108,9 @@ namespace PelroLio
         private string RemoveEmptyLines(string lines)
         {
             // Drops blank lines, comment lines, SET, COPY and SELECT statements and the data
-            // terminator line and pg_dump's \restrict and \unrestrict lines, so the remaining text is the row data from the dump.
-            return Regex.Replace(lines, @"^(\s*$\n|\r)|(--[^\S\t\n\r].*$\n|\r)|(--$\n|\r)|((SET|COPY|SELECT)[^\S\t\n\r].*$\n|\r)|(\\\.$\n|\r)|(\\(un)?restrict[^\S\t\n\r].*$\n?|\r)", string.Empty, RegexOptions.Multiline).TrimEnd();
+            // terminator line and pg_dump's \restrict and \unrestrict lines, each matched from the start of
+            // its line so rows that hold such text stay, and the remaining text is the row data from the dump.
+            return Regex.Replace(lines, @"^(\s*$\n|\r)|(^--[^\S\t\n\r].*$\n|\r)|(^--$\n|\r)|(^(SET|COPY|SELECT)[^\S\t\n\r].*$\n|\r)|(^\\\.$\n|\r)|(^\\(un)?restrict[^\S\t\n\r].*$\n?|\r)", string.Empty, RegexOptions.Multiline).TrimEnd();
         }
         public async Task UploadToAzureBlob(string container = "stream", string storageaccount = "examplestorageaccount", string sastoken = "<SAS_TOKEN>", string? blob = null, string? blobservice = null)
         {
@@ -119,7 +120,7 @@ namespace PelroLio
             Uri storage = new Uri($"{blobservice ?? $"https://{storageaccount}.blob.core.windows.net"}/{container}?{sastoken}");
             BlobContainerClient Client = new BlobContainerClient(storage);
             BlobClient Blob = Client.GetBlobClient(blob);
-            FileStream sourceStream = File.OpenRead(Path.Combine(Directory, BackupFile));
+            using FileStream sourceStream = File.OpenRead(Path.Combine(Directory, BackupFile));
             // The true argument overwrites any existing blob with the same name.
             await Blob.UploadAsync(sourceStream, true);
             sourceStream.Close();

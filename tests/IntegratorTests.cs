@@ -103,5 +103,13 @@ namespace PelroLio
 			string[] lines = content.Split('\n');
 			Assert.Equal((50001, usedSkip, usedTake, first, last), (total, skipped, taken, lines[0], lines[^1]));
 			}
+
+		// A row that holds a comment mark or a statement word keeps all its text and its own line.
+		[Fact]
+		public void ReadAsCSVKeepsRowsThatHoldDashesOrStatementWords()
+			{
+			File.WriteAllLines(Path.Combine(directory, "backup_t.sql"), ["--", "SET a = 0;", "COPY public.t (id, note) FROM stdin;", "1\tsee -- below", "2\tRESET PIN", "3\t--", "\\.", ""]);
+			Assert.Equal("1\tsee -- below\n2\tRESET PIN\n3\t--", new PostgreSqlBackup(directory, "t", "", "", "", "", "").ReadAsCSV().Item1);
+			}
 		}
 	}
