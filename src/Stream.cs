@@ -34,7 +34,6 @@ namespace PelroLio
 				{
 				var response = await HttpClient.SendAsync(message);
 				response.EnsureSuccessStatusCode();
-				c = null;
 				return true;
 				}
 			catch (HttpRequestException e)
