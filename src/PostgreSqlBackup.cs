@@ -108,9 +108,9 @@ namespace PelroLio
         private string RemoveEmptyLines(string lines)
         {
             // Drops blank lines, comment lines, SET, COPY and SELECT statements and the data
-            // terminator line and pg_dump's \restrict and \unrestrict lines, each matched from the start of
-            // its line so rows that hold such text stay, and the remaining text is the row data from the dump.
-            return Regex.Replace(lines, @"^(\s*$\n|\r)|(^--[^\S\t\n\r].*$\n|\r)|(^--$\n|\r)|(^(SET|COPY|SELECT)[^\S\t\n\r].*$\n|\r)|(^\\\.$\n|\r)|(^\\(un)?restrict[^\S\t\n\r].*$\n?|\r)", string.Empty, RegexOptions.Multiline).TrimEnd();
+            // terminator line and pg_dump's \restrict and \unrestrict lines, all anchored once at the start of
+            // the line so rows that hold such text stay, and stray carriage returns; the rest is the row data.
+            return Regex.Replace(lines, @"^(\s*$\n|--[^\S\t\n\r].*$\n|--$\n|(SET|COPY|SELECT)[^\S\t\n\r].*$\n|\\\.$\n|\\(un)?restrict[^\S\t\n\r].*$\n?)|\r", string.Empty, RegexOptions.Multiline).TrimEnd();
         }
         public async Task UploadToAzureBlob(string container = "stream", string storageaccount = "examplestorageaccount", string sastoken = "<SAS_TOKEN>", string? blob = null, string? blobservice = null)
         {
